@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class sphere : MonoBehaviour
+{
+
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
