@@ -242,6 +242,11 @@ namespace MobileFPS
             // fixedDeltaTime is in scaled time: 0.002 / 0.1 = 0.02 real seconds, so physics keeps
             // the same real step rate as the normal 0.02.
             Time.fixedDeltaTime = (active) ? 0.002f : 0.02f;
+            // Lets WeaponsManager know, so no attack happens while the wheel is open.
+            if (active)
+                playerEvents.TriggerOnWeaponWheelOpened();
+            else
+                playerEvents.TriggerOnWeaponWheelClosed();
             if (!active)
             {   // After closing the wheel, reset the state and the color of the selected slot.
                 // The slot tint is reset here, but selectedSlot itself is left for the callers to

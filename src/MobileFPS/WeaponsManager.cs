@@ -41,6 +41,8 @@ namespace MobileFPS
 
 		void Update ()
 		{
+			// Read by DynamicCrosshair; true only when the equipped weapon attacked this frame.
+			this.isAttacking = false;
 			// No attack or reload while sprinting or while the weapon wheel is open.
 			if (this.movementIO.isSprinting || this.wheelIsOpened)
 				return;
@@ -48,9 +50,9 @@ namespace MobileFPS
 			if (this.equippedWeapon) {
 				// A single attack takes priority over a continuous one in the same frame.
 				if (this.tryAttackOnce)
-					this.equippedWeapon.TryAttack (false);
+					this.isAttacking = this.equippedWeapon.TryAttack (false);
 				else if (this.tryAttackContinuous)
-					this.equippedWeapon.TryAttack (true);
+					this.isAttacking = this.equippedWeapon.TryAttack (true);
 				
 				if (this.tryReload)
 					this.equippedWeapon.TryReload ();

@@ -1,0 +1,7 @@
+namespace MobileFPS.Example
+{
+    public static class Program
+    {
+        public static void Main() { }
+    }
+}

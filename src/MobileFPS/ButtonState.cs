@@ -1,0 +1,9 @@
+namespace MobileFPS
+{
+	// State of a touch button.
+	public enum ButtonState
+	{
+		Up,
+		Down
+	}
+}

@@ -1,0 +1,11 @@
+namespace MobileFPS
+{
+    // Why health changed.
+    public enum HealthChangeType
+    {
+        Regeneration,
+        DirectDamage,
+        DirectRestore,
+        FallDamage
+    }
+}

@@ -1,0 +1,23 @@
+using MobileFPS.Example;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in keeps one world, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MobileFPS.Tests
+{
+    // Each test starts a new run of the engine stand-in, with a ground and a seeded Random.
+    public abstract class LevelTest
+    {
+        protected readonly Transform prefabs;
+
+        protected LevelTest()
+        {
+            Host.Reset();
+            Random.InitState(7);
+            Level.Ground();
+            prefabs = Level.Prefabs();
+        }
+    }
+}
