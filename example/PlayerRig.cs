@@ -37,6 +37,7 @@ namespace MobileFPS.Example
         public Joystick joystick;
         public LookAround look;
         public ButtonHandler jump, crouch, sprint, fire, reload;
+        public TouchInput touch;
         public Canvas canvas;
         public GameObject impactFX, bulletHole, shell, cut;
         public Sprite pistolIcon, shotgunIcon, knifeIcon, emptyIcon;
@@ -176,7 +177,7 @@ namespace MobileFPS.Example
             sprint = Button("Sprint", 640f);
             fire = Button("Fire", 710f);
             reload = Button("Reload", 780f);
-            Add<TouchInput>(hud.gameObject, ("joystick", joystick), ("jumpButton", jump), ("crouchButton", crouch), ("sprintButton", sprint),
+            touch = Add<TouchInput>(hud.gameObject, ("joystick", joystick), ("jumpButton", jump), ("crouchButton", crouch), ("sprintButton", sprint),
                 ("fireButton", fire), ("reloadButton", reload), ("movementIO", movement), ("combatIO", weapons));
         }
 
