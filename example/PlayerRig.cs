@@ -42,8 +42,11 @@ namespace MobileFPS.Example
         public GameObject impactFX, bulletHole, shell, cut;
         public Sprite pistolIcon, shotgunIcon, knifeIcon, emptyIcon;
 
+        readonly Transform prefabs;
+
         public PlayerRig(Vector3 position, Transform prefabs)
         {
+            this.prefabs = prefabs;
             root = Make("Player", null, position);
             root.SetActive(false);
             root.tag = "Player";
@@ -70,7 +73,7 @@ namespace MobileFPS.Example
 
             BuildHud();
             kills = Add<DiamondPick>(root, ("diamondText", killsText));
-            BuildPrefabs(prefabs);
+            BuildPrefabs();
             pistol = Gun<HitscanWeapon>("Pistol", 12, 60, 65f);
             Host.SetField(pistol, "reloadDuration", 1.5f);
             shotgun = Gun<ShotgunWeapon>("Shotgun", 6, 24, 60f);
@@ -92,7 +95,7 @@ namespace MobileFPS.Example
             foreach (var (field, value) in fields) Host.SetField(target, field, value);
         }
 
-        void BuildPrefabs(Transform prefabs)
+        void BuildPrefabs()
         {
             impactFX = Make("ImpactFX", prefabs);
             var particles = impactFX.AddComponent<ParticleSystem>();
@@ -160,8 +163,7 @@ namespace MobileFPS.Example
                 ("friendlyGroups", new[] { TargetGroup.Player }), ("targetMask", AllButPlayer), ("movementIO", movement),
                 ("combatIO", weapons), ("targetCamera", camera));
 
-            var messagePrefab = Ui("Message", null, Vector2.zero, new Vector2(300f, 30f), typeof(Text));
-            messagePrefab.gameObject.SetActive(false);
+            var messagePrefab = Ui("Message", prefabs, Vector2.zero, new Vector2(300f, 30f), typeof(Text));
             messages = Add<MessageStack>(Ui("Messages", hud, new Vector2(Screen.width / 2f, Screen.height - 80f), new Vector2(300f, 200f)).gameObject,
                 ("messageUI", messagePrefab), ("logInfo", false));
             bloodImage = Ui("BloodImage", hud, Vector2.zero, new Vector2(Screen.width, Screen.height), typeof(Image)).GetComponent<Image>();
@@ -195,8 +197,7 @@ namespace MobileFPS.Example
                 Ui("Root", slot, Vector2.zero, new Vector2(50f, 50f));
                 return slot.GetComponent<WeaponSlot>();
             }).ToArray();
-            var iconPrefab = Ui("WeaponIcon", null, Vector2.zero, new Vector2(40f, 40f), typeof(Image));
-            iconPrefab.gameObject.SetActive(false);
+            var iconPrefab = Ui("WeaponIcon", prefabs, Vector2.zero, new Vector2(40f, 40f), typeof(Image));
             addButton = Ui("AddButton", wheelObject, new Vector2(0f, -120f), new Vector2(80f, 30f)).gameObject;
             selectButton = Ui("SelectButton", wheelObject, new Vector2(0f, -120f), new Vector2(80f, 30f)).gameObject;
             openButtonIcon = Ui("OpenButton", hud, new Vector2(Screen.width - 60f, 120f), new Vector2(50f, 50f), typeof(Image)).GetComponent<Image>();
