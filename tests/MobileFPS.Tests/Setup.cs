@@ -19,5 +19,8 @@ namespace MobileFPS.Tests
             Level.Ground();
             prefabs = Level.Prefabs();
         }
+
+        protected static GameObject[] Named(string name) =>
+            System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(GameObject.FindGameObjectsWithTag("Untagged"), g => g.name == name));
     }
 }
