@@ -160,7 +160,9 @@ namespace UnityEngine
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-        public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
+        public Vector3 lossyScale => space == null ? localScale : Vector3.Scale(space.lossyScale, localScale);
+        // A canvas lies on the screen whatever its parents: its place doesn't follow theirs.
+        Transform space => this is RectTransform && GetComponent<Canvas>() != null ? null : parent;
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
         public Transform root => parent == null ? this : parent.root;
@@ -195,13 +197,13 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return parent == null ? localPosition : parent.TransformPoint(localPosition); }
-            set { localPosition = parent == null ? value : parent.InverseTransformPoint(value); }
+            get { return space == null ? localPosition : space.TransformPoint(localPosition); }
+            set { localPosition = space == null ? value : space.InverseTransformPoint(value); }
         }
         public Quaternion rotation
         {
-            get { return parent == null ? localRotation : parent.rotation * localRotation; }
-            set { localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value; }
+            get { return space == null ? localRotation : space.rotation * localRotation; }
+            set { localRotation = space == null ? value : Quaternion.Inverse(space.rotation) * value; }
         }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;

@@ -277,5 +277,122 @@ namespace MobileFPS.Tests
             Assert.Equal("Cut(Clone)", wall.transform.GetChild(0).name);
             Assert.True(wall.GetComponent<Rigidbody>().velocity.z > 5f);
         }
+    
+        [Fact]
+        public void ShowingRestoresRenderersDelaysAttacksAndMovesTheModelOnlyWhileShown()
+        {
+            var pistolModel = p.pistol.transform.Find("Model");
+            var shotgunModel = p.shotgun.transform.Find("Model");
+            w.AddWeapon("Pistol");
+            w.AddWeapon("Shotgun");
+            Host.Step();
+            Assert.True(pistolModel.GetComponent<Renderer>().enabled);
+            Assert.False(p.pistol.transform.Find("MuzzleFlash").GetComponent<Renderer>().enabled);
+            Assert.False(shotgunModel.GetComponent<Renderer>().enabled);
+            Fire();
+            Assert.Equal(12, p.pistol.currentAmmoInClip);
+            Host.Run(0.6f);
+            Fire();
+            Assert.Equal(11, p.pistol.currentAmmoInClip);
+
+            var animator = pistolModel.GetComponent<Animator>();
+            p.movement.movementInput = new Vector3(1f, 0f, 0f);
+            Host.Drag(p.look.gameObject, new Vector2(600f, 240f), new Vector2(20f, 0f));
+            Host.Run(0.5f);
+            Assert.True(animator.GetBool("Walk") && !animator.GetBool("Sprint"));
+            Assert.True(Quaternion.Angle(Quaternion.identity, pistolModel.localRotation) > 1f);
+            Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, shotgunModel.localRotation));
+            p.movement.movementInput = new Vector3(0f, 0f, 1f);
+            p.movement.trySprint = true;
+            Host.Run(0.5f);
+            Assert.True(animator.GetBool("Sprint"));
+            p.movement.trySprint = false;
+            p.movement.movementInput = Vector3.zero;
+            p.movement.tryJump = true;
+            Host.Step();
+            p.movement.tryJump = false;
+            Host.Run(1f);
+            Assert.Equal(new[] { "Jump", "Land" }, animator.triggers);
+
+            w.SelectWeapon(null);
+            Host.Step();
+            Assert.False(pistolModel.GetComponent<Renderer>().enabled);
+        }
+
+        [Fact]
+        public void FiringKicksTheCrosshairUntilShortlyAfterTheLastShot()
+        {
+            Equip("Pistol");
+            Host.Run(0.5f);
+            Assert.Equal(40f, p.spreadArea.sizeDelta.x, 0);
+            Fire();
+            Host.Run(0.12f);
+            Assert.True(p.spreadArea.sizeDelta.x > 70f);
+            Host.Run(1f);
+            Assert.Equal(40f, p.spreadArea.sizeDelta.x, 0);
+        }
+
+        Sprite Icon(WeaponSlot slot) => slot.transform.Find("Root").GetComponentInChildren<UnityEngine.UI.Image>().sprite;
+
+        [Fact]
+        public void WheelAddsIntoTheChosenSlotSlowsTimeAndGivesTheWeapon()
+        {
+            Assert.False(p.wheel.OpenToAdd("Rocket"));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(p.wheel.OpenToAdd("Pistol"));
+            Assert.Equal(0.1f, Time.timeScale);
+            Assert.Equal(0f, p.crosshairs.alpha);
+            Assert.False(p.look.enabled);
+            Assert.True(p.addButton.activeSelf && !p.selectButton.activeSelf);
+            Assert.Same(p.pistol, p.slots[0].currentWeapon.targetWeapon);
+            Assert.Same(p.pistolIcon, Icon(p.slots[0]));
+            Assert.Equal(new Color(0.85f, 0f, 0f, 0.7f), p.slots[0].transform.Find("Root").GetComponentInChildren<UnityEngine.UI.Image>().color);
+
+            p.slots[2].Select();
+            Assert.Null(p.slots[0].currentWeapon);
+            Assert.Same(p.pistolIcon, Icon(p.slots[2]));
+            p.wheel.AddAndClose();
+            Assert.True(w.HasWeapon("Pistol") && w.hasWeaponEquipped);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(1f, p.crosshairs.alpha);
+            Assert.True(p.look.enabled);
+            Assert.Same(p.pistolIcon, p.openButtonIcon.sprite);
+            Host.Run(0.7f);
+            Fire();
+            Assert.Equal(11, p.pistol.currentAmmoInClip);
+        }
+
+        [Fact]
+        public void WheelSelectsFromItsSlotsFillsUpAndEmptiesOnDeath()
+        {
+            foreach (var name in new[] { "Knife", "Pistol", "Shotgun" })
+            {
+                p.wheel.OpenToAdd(name);
+                p.wheel.AddAndClose();
+            }
+            Assert.False(p.wheel.IsFull());
+            p.wheel.OpenToSelect();
+            p.slots[1].Select();
+            p.wheel.SelectAndClose();
+            Host.Run(0.7f);
+            Fire();
+            Assert.Equal(11, p.pistol.currentAmmoInClip);
+            Assert.Same(p.pistolIcon, p.openButtonIcon.sprite);
+
+            p.wheel.OpenToSelect();
+            p.slots[3].Select();
+            p.wheel.SelectAndClose();
+            Assert.False(w.hasWeaponEquipped);
+            Assert.Same(p.emptyIcon, p.openButtonIcon.sprite);
+
+            p.wheel.OpenToAdd("Knife");
+            p.wheel.AddAndClose();
+            Assert.True(p.wheel.IsFull());
+            p.wheel.OpenToSelect();
+            p.health.ReceiveDamage(100f);
+            Assert.All(p.slots, slot => Assert.Null(slot.currentWeapon));
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(p.slots[0].transform.parent.gameObject.activeSelf);
+        }
     }
 }
