@@ -100,6 +100,7 @@ namespace MobileFPS.Example
         public static Monster Spider(Vector3 position, Transform prefabs)
         {
             var m = new Monster(position, "Spider", SurfaceType.SpiderSkin);
+            m.agent.speed = 1.5f;
             var jet = Make("PoisonJet", m.root.transform, new Vector3(0f, 0.8f, 0.5f));
             var particles = jet.AddComponent<ParticleSystem>();
             m.jet = Add<PoisonJet>(jet, ("jetParticles", particles), ("thisTarget", m.target), ("jetAudio", jet.AddComponent<AudioSource>()));
