@@ -67,9 +67,9 @@ namespace MobileFPS
                 {
                     var normal         = thisTransform.up;
                     var newxTransform  = part.position - thisTransform.position;
-                    // The sign of the cross product's y picks which side the part is pushed to. A
+                    // The sign of the cross product's z picks which side the part is pushed to. A
                     // part exactly on the axis gives 0, and Mathf.Sign turns that into 1.
-                    var side           = Mathf.Sign(Vector3.Cross(normal, newxTransform).y);
+                    var side           = Mathf.Sign(Vector3.Cross(normal, newxTransform).z);
                     var sideVector     = -thisTransform.right * side;
                     var impulseVector  = sideVector * breakImpulse;
 
