@@ -12,8 +12,7 @@ namespace MobileFPS.Tests
 
         public MonsterTests()
         {
-            p = new PlayerRig(new Vector3(0f, 0f, 40f), prefabs);
-            p.touch.enabled = false;
+            p = Player(new Vector3(0f, 0f, 40f));
             Host.SetField(p.health, "regenerateHealth", false);
             Level.Waypoint(new Vector3(0f, 0f, -6f));
         }

@@ -13,8 +13,7 @@ namespace MobileFPS.Tests
 
         public MovementTests()
         {
-            p = new PlayerRig(Vector3.zero, prefabs);
-            p.touch.enabled = false;
+            p = Player(Vector3.zero);
             m = p.movement;
             Host.Run(0.2f);
         }

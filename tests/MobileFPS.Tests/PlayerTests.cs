@@ -14,8 +14,7 @@ namespace MobileFPS.Tests
 
         public PlayerTests()
         {
-            p = new PlayerRig(Vector3.zero, prefabs);
-            p.touch.enabled = false;
+            p = Player(Vector3.zero);
             Host.Run(0.1f);
         }
 

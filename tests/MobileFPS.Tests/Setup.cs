@@ -20,6 +20,14 @@ namespace MobileFPS.Tests
             prefabs = Level.Prefabs();
         }
 
+        // The player without its touch input, so that the test sets the input itself.
+        protected PlayerRig Player(Vector3 position)
+        {
+            var player = new PlayerRig(position, prefabs);
+            player.touch.enabled = false;
+            return player;
+        }
+
         protected static GameObject[] Named(string name) =>
             System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(GameObject.FindGameObjectsWithTag("Untagged"), g => g.name == name));
     }

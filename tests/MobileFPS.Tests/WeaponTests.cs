@@ -13,8 +13,7 @@ namespace MobileFPS.Tests
 
         public WeaponTests()
         {
-            p = new PlayerRig(Vector3.zero, prefabs);
-            p.touch.enabled = false;
+            p = Player(Vector3.zero);
             w = p.weapons;
             Host.Run(0.1f);
         }
