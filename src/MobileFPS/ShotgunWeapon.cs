@@ -23,19 +23,8 @@ namespace MobileFPS
 
         public override bool TryAttack(bool shootContinuous)
         {
-            // A shot cuts a reload short, so the shells already inserted can be fired.
-            bool wasReloading = _isReloading;
-            _isReloading = false;
             if (!CanShoot(shootContinuous))
-            {
-                _isReloading = wasReloading;
                 return false;
-            }
-            if (wasReloading)
-            {
-                StopAllCoroutines();
-                reloadingImage.enabled = false;
-            }
 
             weaponAnimator.SetTrigger("Attack");
             StartCoroutine(SendBullet(projectileCount));

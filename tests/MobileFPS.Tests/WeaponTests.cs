@@ -237,7 +237,7 @@ namespace MobileFPS.Tests
             Assert.Equal(6, p.shotgun.currentAmmoInClip);
             Assert.Equal(9, p.shotgun.currentAmmoInStock);
 
-            // Emptied, then a reload cut short by a shot after two shells.
+            // Emptied, then reloaded shell by shell: no shot until the reload ends.
             Host.SetField(p.shotgun, "_currentAmmoInClip", 0);
             Host.Run(1f);
             w.tryReload = true;
@@ -246,10 +246,19 @@ namespace MobileFPS.Tests
             Host.Run(0.85f);
             Assert.Equal(2, p.shotgun.currentAmmoInClip);
             Fire();
-            Assert.False(p.reloadingImage.enabled);
-            Assert.Equal(1, p.shotgun.currentAmmoInClip);
+            Assert.Equal(2, p.shotgun.currentAmmoInClip);
+            Host.Run(2.5f);
+            Assert.True(p.reloadingImage.enabled);
+            Assert.Equal(5, p.shotgun.currentAmmoInClip);
             Host.Run(1f);
-            Assert.Equal(1, p.shotgun.currentAmmoInClip);
+            Assert.True(p.reloadingImage.enabled);
+            Fire();
+            Assert.Equal(6, p.shotgun.currentAmmoInClip);
+            Host.Run(1f);
+            Assert.False(p.reloadingImage.enabled);
+            Assert.Equal(3, p.shotgun.currentAmmoInStock);
+            Fire();
+            Assert.Equal(5, p.shotgun.currentAmmoInClip);
         }
 
         [Fact]
