@@ -155,10 +155,7 @@ namespace UnityEngine
             Colliders().Where(c => !c.isTrigger && c != self && !Ignored(c, self));
         static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b)) || ignored.Contains((b, a));
 
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
-        {
-            if (ignore) ignored.Add((a, b)); else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
-        }
+        public static void IgnoreCollision(Collider a, Collider b) => ignored.Add((a, b));
 
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) =>
             Raycast(ray, out hit, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
