@@ -168,6 +168,22 @@ namespace MobileFPS
         }
 
         /// <summary>
+        /// Hiding stops the reload and flash coroutines, so what they would have cleared is
+        /// cleared here; a reload cut short keeps the ammo it has moved so far.
+        /// </summary>
+        public override void Hide(float delay)
+        {
+            base.Hide(delay);
+            _isReloading = false;
+            reloadingImage.enabled = false;
+            if (muzzleFlash)
+            {
+                muzzleFlash.enabled = false;
+                muzzleFlashLight.enabled = false;
+            }
+        }
+
+        /// <summary>
         /// The ammo moves only after the full reloadDuration, so a reload cut short leaves the clip
         /// unchanged. Example: clip 12, clip ammo 3, stock 5 gives needed 9, so the clip goes to 8
         /// and the stock to 0.

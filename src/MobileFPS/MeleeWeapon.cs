@@ -86,9 +86,8 @@ namespace MobileFPS
 
             RaycastHit hitInfo;
 
-            // Unlike the gun raycast, this call does not pass QueryTriggerInteraction, so whether
-            // triggers are hit follows the project physics setting.
-            if (Physics.Raycast (ray, out hitInfo, maxAttackDistance, (int) mask)) {
+            // Like the gun raycast, triggers are ignored.
+            if (Physics.Raycast (ray, out hitInfo, maxAttackDistance, (int) mask, QueryTriggerInteraction.Ignore)) {
                 IDamageable damageableObj = hitInfo.collider.GetComponent<IDamageable>();
 
                 // impact effects are grabbed here.

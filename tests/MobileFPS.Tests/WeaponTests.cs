@@ -193,6 +193,25 @@ namespace MobileFPS.Tests
             Assert.Equal("12 / 8", p.ammoText.text);
             Assert.Contains(p.pistol.GetComponent<AudioSource>().played, s => s.clip.name == "clip-out");
 
+            // Switched away mid-reload: the clip is unchanged, and the pistol comes back usable.
+            Fire();
+            w.tryReload = true;
+            Host.Step();
+            w.tryReload = false;
+            Host.Run(0.5f);
+            Equip("Shotgun");
+            w.SelectWeapon(p.pistol);
+            Host.Run(0.7f);
+            Assert.False(p.reloadingImage.enabled);
+            Assert.Equal(11, p.pistol.currentAmmoInClip);
+            Fire();
+            Assert.Equal(10, p.pistol.currentAmmoInClip);
+            w.tryReload = true;
+            Host.Step();
+            w.tryReload = false;
+            Host.Run(1.6f);
+            Assert.Equal("12 / 6", p.ammoText.text);
+
             p.events.TriggerOnRespawn();
             Assert.Equal(0, p.pistol.currentAmmoInClip + p.pistol.currentAmmoInStock);
         }
@@ -276,8 +295,16 @@ namespace MobileFPS.Tests
             Fire();
             Host.Run(0.5f);
             Assert.InRange(dummy.health, 60f, 80f);
-
             Object.Destroy(dummy.gameObject);
+
+            // Only a trigger within reach: no cut.
+            var far = Dummy(3f);
+            Level.Box(far.gameObject, new Vector3(0f, 1.5f, -2f), Vector3.one, true);
+            Host.Run(0.2f);
+            Fire();
+            Host.Run(1f);
+            Assert.Equal(100f, far.health, 0);
+            Object.Destroy(far.gameObject);
             var wall = Wall(1.2f);
             Host.Run(0.2f);
             Fire();
