@@ -171,11 +171,13 @@ namespace MobileFPS
                 thisAnimator.SetTrigger("Walk");
             }
 
-            // Once every target has left the detection trigger, the chase is dropped even if
-            // currentTarget is still set.
+            // Once every target has left the detection trigger, the chase and the target are
+            // dropped.
             if (targetsInTrigger.Count == 0)
             {
                 combatLayer = WaitForTargets;
+                currentTarget = null;
+                detectionMeter = 0f;
                 return false;
             }
 
@@ -201,6 +203,7 @@ namespace MobileFPS
                 if (Mathf.Abs(lostTargetMeter - loseTargetTime) < 0.1f)
                 {
                     currentTarget = null;
+                    detectionMeter = 0f;
                     return false;
                 }
                     

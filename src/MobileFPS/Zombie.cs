@@ -251,13 +251,16 @@ namespace MobileFPS
         {
             if (currentState != EnemyState.Patrol)
             {
+                // State None means HandleAttackFromTarget has already set nextWaypoint.
+                bool redirected = currentState == EnemyState.None;
                 currentState = EnemyState.Patrol;
 
                 FindCloseWaypoints();
 
                 // The waypoints filled by FindCloseWaypoints must not be empty, or this index is
                 // out of range.
-                nextWaypoint = waypoints[Random.Range(0, waypoints.Length)].position;
+                if (!redirected)
+                    nextWaypoint = waypoints[Random.Range(0, waypoints.Length)].position;
 
                 thisAgent.speed = walkSpeed;
                 thisAgent.stoppingDistance = 0f;
@@ -340,6 +343,8 @@ namespace MobileFPS
             if(targetsInTrigger.Count == 0)
             {
                 combatLayer = WaitForTargets;
+                currentTarget = null;
+                detectionMeter = 0f;
                 return false;
             }
 
@@ -361,6 +366,7 @@ namespace MobileFPS
                 if (Mathf.Abs(lostTargetMeter - loseTargetTime) < 0.1f)
                 {
                     currentTarget = null;
+                    detectionMeter = 0f;
                     return false;
                 }
                     
@@ -507,7 +513,7 @@ namespace MobileFPS
         {
             // An attacker that is not yet targeted turns the zombie toward the attacker's
             // position; resetting the state to None makes UpdatePatrol go through its setup again
-            // and head there, though that setup also picks a random waypoint.
+            // and head there instead of to a random waypoint.
             if(!currentTarget && nextWaypoint != target.attackPoint && target == possibleTarget)
             {
                 currentState = EnemyState.None;

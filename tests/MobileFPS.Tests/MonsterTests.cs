@@ -28,6 +28,12 @@ namespace MobileFPS.Tests
             return Time.time - start;
         }
 
+        // Asserts that the condition holds on every frame for the given seconds.
+        static void During(float seconds, System.Func<bool> condition)
+        {
+            for (float end = Time.time + seconds; Time.time < end; Host.Step()) Assert.True(condition());
+        }
+
         [Fact]
         public void ZombiePatrolsNoticesScreamsChasesAttacksAndLetsTheDeadBe()
         {
@@ -85,7 +91,31 @@ namespace MobileFPS.Tests
             third.target.TriggerOnWasAttacked(p.target);
             Host.Run(0.25f);
             Assert.Equal(EnemyState.Patrol, Get<EnemyState>(third.ai, "currentState"));
-            Assert.True(third.agent.velocity.magnitude > 0f);
+            // Toward the shooter, not to the waypoint behind it.
+            Assert.True(third.agent.velocity.z > 0.3f);
+        }
+
+        [Fact]
+        public void ALostTargetMustBeNoticedAgainAndOneThatLeavesTheTriggerIsDropped()
+        {
+            var z = Level.Zombie(Vector3.zero, prefabs);
+            Host.SetField(z.ai, "attackDistance", 0f);
+            p.root.transform.position = new Vector3(0f, 0f, 8f);
+            Until(() => z.ai.currentTarget == p.target, 2f);
+
+            // Hidden: lost after loseTargetTime, and not taken back while still hidden.
+            Host.SetField(z.ai, "sightMask", 0);
+            Until(() => z.ai.currentTarget == null, 8f);
+            p.root.transform.position = z.root.transform.position + new Vector3(6f, 0f, 0f);
+            During(2f, () => z.ai.currentTarget == null && Vector3.Distance(z.root.transform.position, p.root.transform.position) > 5f);
+
+            // Seen again, then gone out of the trigger: dropped, back to idle or patrol.
+            Host.SetField(z.ai, "sightMask", ~0);
+            Until(() => z.ai.currentTarget == p.target, 1.5f);
+            p.root.transform.position = new Vector3(0f, 0f, 40f);
+            Until(() => z.ai.currentTarget == null, 2.5f);
+            During(1f, () => z.ai.currentTarget == null);
+            Assert.Contains(Get<EnemyState>(z.ai, "currentState"), new[] { EnemyState.Idle, EnemyState.Patrol });
         }
 
         [Fact]
@@ -122,11 +152,15 @@ namespace MobileFPS.Tests
             Until(() => Get<EnemyState>(s.ai, "currentState") == EnemyState.Chasing, 3f);
             Assert.False(particles.isPlaying);
 
+            // Shot dead while spraying: the jet stops with it.
+            p.root.transform.position = s.root.transform.position + new Vector3(0f, 0f, 2f);
+            Until(() => particles.isPlaying, 3f);
             s.health.ReceiveDamage(150f);
             var state = Get<EnemyState>(s.ai, "currentState");
-            p.root.transform.position = s.root.transform.position + new Vector3(0f, 0f, 2f);
+            before = p.health.health;
             Host.Run(3f);
             Assert.Equal(state, Get<EnemyState>(s.ai, "currentState"));
+            Assert.Equal(before, p.health.health);
         }
 
         [Fact]
