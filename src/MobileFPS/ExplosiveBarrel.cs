@@ -59,7 +59,7 @@ namespace MobileFPS
                 Instantiate (explosion, transform.position, transform.rotation);
 
                 // Apply explosion power on all nearby rigidbodies and damage
-                var colliders = Physics.OverlapSphere (transform.position, explosionRadius, mask);
+                var colliders = Physics.OverlapSphere (transform.position, explosionRadius, mask, QueryTriggerInteraction.Ignore);
 
                 // Several colliders on one object each push and damage it.
                 foreach (var collider in colliders)

@@ -432,9 +432,9 @@ namespace MobileFPS
                 && !trySprint && !isJumping)
             {
                 // If vertical and horizontal are equal to zero then recover sprint faster because player is standing.
-                var recoverRate = (Time.deltaTime * sprinting.duration) / (movementInput.sqrMagnitude == 0 ? sprinting.standRecoverSpeed : sprinting.walkRecoverSpeed);
-                // A full bar refills in duration / (duration / speed) = speed seconds, for example
-                // 4 s when standing still.
+                var recoverRate = Time.deltaTime * (movementInput.sqrMagnitude == 0 ? sprinting.standRecoverSpeed : sprinting.walkRecoverSpeed);
+                // A full bar refills in duration / speed seconds, for example 12 / 4 = 3 s when
+                // standing still and 12 / 2 = 6 s when walking.
                 remainedSprint = Mathf.Clamp(remainedSprint + recoverRate, 0, sprinting.duration);
             }
         }

@@ -67,8 +67,17 @@ namespace MobileFPS.Tests
 
             Host.Run(1.5f);
             Assert.Equal(0f, Host.GetField<float>(m, "remainedSprint"));
-            Host.Run(1f);
-            Assert.True(Host.GetField<float>(m, "remainedSprint") > 0f);
+            while (Host.GetField<float>(m, "remainedSprint") == 0f) Host.Step();
+
+            // Recovery per second: walkRecoverSpeed (2) walking, the faster standRecoverSpeed (4) standing.
+            float before = Host.GetField<float>(m, "remainedSprint");
+            Host.Run(0.1f);
+            Assert.Equal(0.2f, Host.GetField<float>(m, "remainedSprint") - before, 3);
+            m.movementInput = Vector3.zero;
+            before = Host.GetField<float>(m, "remainedSprint");
+            Host.Run(0.1f);
+            Assert.Equal(0.4f, Host.GetField<float>(m, "remainedSprint") - before, 3);
+            m.movementInput = new Vector3(0f, 0f, 1f);
             m.trySprint = true;
             Host.Step();
             Assert.True(m.isSprinting);

@@ -18,6 +18,8 @@ namespace MobileFPS.Tests
             Host.SetField(player.health, "regenerateHealth", false);
             var box = Level.Make("Box", null, new Vector3(0f, 0f, -3f), typeof(Rigidbody));
             Level.Box(box, new Vector3(0f, 0.5f, 0f), Vector3.one);
+            // Its 12 m detection trigger reaches the blast, its body does not.
+            var zombie = Level.Zombie(new Vector3(0f, 0f, -15f), prefabs);
             Host.Step();
 
             barrel.ReceiveDamage(60f);
@@ -33,15 +35,19 @@ namespace MobileFPS.Tests
             Assert.Equal(16f, far.health, 1);
             Assert.Equal(52.7f, player.health.health, 0);
             Assert.True(box.GetComponent<Rigidbody>().velocity.z < 0f);
+            Assert.Equal(100f, zombie.health.health);
             Host.Step();
             Assert.False(barrel || near);
             Assert.True(far);
         }
 
-        [Fact]
-        public void CrateBreaksIntoLootAndFreedPartsOnce()
+        [Theory]
+        [InlineData(0f)]
+        [InlineData(180f)]
+        public void CrateBreaksIntoLootAndFreedPartsOnce(float turn)
         {
             var crate = Level.Make("Crate", null, new Vector3(2f, 0.5f, 0f));
+            crate.transform.rotation = Quaternion.Euler(0f, turn, 0f);
             crate.SetActive(false);
             Level.Box(crate, Vector3.zero, Vector3.one);
             var broken = Level.Make("Broken", crate.transform);
@@ -61,7 +67,9 @@ namespace MobileFPS.Tests
             Assert.Equal(new Vector3(2f, 0.02f, 0f), spawned.transform.position);
             Assert.True(broken.activeSelf);
             Assert.Null(broken.transform.parent);
-            Assert.True(left.GetComponent<Rigidbody>().velocity.x < 0f && right.GetComponent<Rigidbody>().velocity.x > 0f);
+            // Each part flies out on its own side, however the crate is turned.
+            Assert.True(Vector3.Dot(left.GetComponent<Rigidbody>().velocity, left.transform.position - crate.transform.position) > 0f);
+            Assert.True(Vector3.Dot(right.GetComponent<Rigidbody>().velocity, right.transform.position - crate.transform.position) > 0f);
             Host.Step();
             Assert.False(crate);
             Assert.True(broken);
