@@ -144,21 +144,21 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static bool queriesHitTriggers = true;
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-        internal static void Reset() { ignored.Clear(); touching.Clear(); queriesHitTriggers = true; }
+        internal static void Reset() { ignored.Clear(); touching.Clear(); }
 
         internal static List<Collider> Colliders() => Host.Live<Collider>().Where(c => c.enabled).ToList();
         internal static IEnumerable<Collider> Solids(Collider self) =>
             Colliders().Where(c => !c.isTrigger && c != self && !Ignored(c, self));
         static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b)) || ignored.Contains((b, a));
+        // Only Ignore leaves triggers out; the project setting is taken as the default, hitting them.
+        static bool Hits(Collider c, int layerMask, QueryTriggerInteraction query) =>
+            (layerMask & (1 << c.gameObject.layer)) != 0 && (query != QueryTriggerInteraction.Ignore || !c.isTrigger);
 
         public static void IgnoreCollision(Collider a, Collider b) => ignored.Add((a, b));
 
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) =>
-            Raycast(ray, out hit, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction query) =>
             SphereCast(ray, 0f, out hit, maxDistance, layerMask, query);
 
@@ -166,9 +166,8 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction query)
         {
             hit = default(RaycastHit);
-            bool triggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             float nearest = float.MaxValue;
-            foreach (var c in Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger)))
+            foreach (var c in Colliders().Where(c => Hits(c, layerMask, query)))
             {
                 var b = c.bounds;
                 b.size += Vector3.one * (2f * radius);
@@ -210,11 +209,8 @@ namespace UnityEngine
         static float Get(Vector3 v, int axis) => axis == 0 ? v.x : axis == 1 ? v.y : v.z;
         static void Set(ref Vector3 v, int axis, float value) { if (axis == 0) v.x = value; else if (axis == 1) v.y = value; else v.z = value; }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction query)
-        {
-            bool triggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
-            return Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger) && Distance(c.bounds, position) <= radius).ToArray();
-        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction query) =>
+            Colliders().Where(c => Hits(c, layerMask, query) && Distance(c.bounds, position) <= radius).ToArray();
 
         static float Distance(Bounds b, Vector3 p) =>
             Vector3.Distance(p, new Vector3(Mathf.Clamp(p.x, b.min.x, b.max.x), Mathf.Clamp(p.y, b.min.y, b.max.y), Mathf.Clamp(p.z, b.min.z, b.max.z)));
