@@ -75,8 +75,8 @@ namespace MobileFPS
                     {
                         // Damage falls off with the distance to the collider's transform, for
                         // example 5 m away in a 10 m radius gives 0.5*120 = 60.
-                        var distDamageScale = 1f - (Vector3.Distance(collider.transform.position,
-                            transform.position) / explosionRadius);
+                        var distDamageScale = Mathf.Clamp01(1f - (Vector3.Distance(collider.transform.position,
+                            transform.position) / explosionRadius));
                         var finalDamage = distDamageScale * maxDamage;
                         damageable.ReceiveDamage (finalDamage);
                     }

@@ -16,10 +16,10 @@ namespace MobileFPS
 
         #region Unity_Functions
         /// <summary>
-        /// Start runs once, on the first activation, so this timer is not restarted when the pool
-        /// reuses the object.
+        /// OnEnable runs on each activation, so the timer starts again each time the pool reuses
+        /// the object.
         /// </summary>
-        protected virtual void Start()
+        protected virtual void OnEnable()
         {
             // Start hide child coroutine only if the option is activated on the inspector.
             // This is useful for particles that have a specific duration time or static objects.

@@ -100,6 +100,12 @@ namespace MobileFPS.Tests
             Assert.True(first.activeSelf);
             Host.Run(0.2f);
             Assert.False(first.activeSelf);
+            // Reused once hidden, it hides again after its time.
+            var reused = manager.GetInstanceFromPool(prefab, Vector3.zero, Quaternion.identity);
+            Host.Run(0.9f);
+            Assert.True(reused.activeSelf);
+            Host.Run(0.2f);
+            Assert.False(reused.activeSelf);
 
             var extra = Level.Make("Pool2", null);
             extra.AddComponent<PoolManager>();
@@ -135,6 +141,14 @@ namespace MobileFPS.Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene("SceneSelect");
             Host.Run(0.1f);
             Assert.True(music);
+            // Back in the menu, the menu's own copy goes and the kept one plays on.
+            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+            Host.Step();
+            var menuCopy = Level.Make("MenuMusic", null);
+            menuCopy.AddComponent<MusicPer>();
+            Host.Step();
+            Assert.False(menuCopy);
+            Assert.True(music);
             UnityEngine.SceneManagement.SceneManager.LoadScene(1);
             Host.Step();
             var levelMusic = Level.Make("LevelMusic", null);
@@ -144,6 +158,10 @@ namespace MobileFPS.Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene(0);
             Host.Step();
             Assert.False(levelMusic);
+            var nextMenuMusic = Level.Make("NextMenuMusic", null);
+            nextMenuMusic.AddComponent<MusicPer>();
+            Host.Step();
+            Assert.True(nextMenuMusic);
         }
 
         [Fact]
