@@ -149,7 +149,7 @@ namespace MobileFPS.Example
                 Host.SetField(ai, "sightMask", ~0);
                 Host.SetField(ai, "patrolPauseLength", new Vector2(1f, 2f));
                 events = Add<MonsterEvents>(root, ("collidersToDisable", new Collider[] { body }),
-                    ("componentsToDisable", new Behaviour[] { ai, agent }), ("objectsToDisable", jet ? new[] { jet.gameObject } : new GameObject[0]));
+                    ("componentsToDisable", new Behaviour[] { ai, agent }));
                 root.SetActive(true);
                 return this;
             }

@@ -82,8 +82,8 @@ namespace MobileFPS
             // RestoreHealth(20) reports +5.
             monsterEvents.TriggerHealthChange(_health - oldHealth, _health, changeType);
 
-            // Regeneration keeps calling this every frame after death, so with health held at 0
-            // this fires OnDeath again on each later change that leaves it at 0.
+            // Regeneration goes on after death, so later changes can bring health to 0 again;
+            // EntityEvents fires OnDeath only once until a respawn.
             if (_health == 0f)
             {
                 monsterEvents.TriggerOnDeath();
@@ -91,12 +91,13 @@ namespace MobileFPS
             else
             {
                 // Only a single change below -15 plays the hit reaction; with the default 5 damage
-                // per jet particle, poison never triggers it. The getHitClips array must hold at
-                // least one clip, or the index lookup throws.
+                // per jet particle, poison never triggers it. A sound plays only if there are
+                // hit clips.
                 if (amount < -15f)
                 {
                     monsterAnimator.SetTrigger("GetHit");
-                    monsterAudio.PlayOneShot(getHitClips[Random.Range(0, getHitClips.Length)]);
+                    if (getHitClips.Length > 0)
+                        monsterAudio.PlayOneShot(getHitClips[Random.Range(0, getHitClips.Length)]);
                 }
             }
         }

@@ -78,8 +78,8 @@ namespace MobileFPS
 
         public void StopJet()
         {
-            // A delayed start that is still pending is not cancelled here, so calling StopJet
-            // within startDelay of StartJet still lets the jet turn on afterwards.
+            // A delayed start that is still pending is cancelled too.
+            StopAllCoroutines();
             jetParticles.Stop();
 
             if (jetAudio)

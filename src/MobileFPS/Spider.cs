@@ -136,6 +136,8 @@ namespace MobileFPS
                 // 0) indexes out of bounds.
                 nextWaypoint = waypoints[Random.Range(0, waypoints.Length)].position;
 
+                // An attack stopped the agent; the patrol walks again.
+                thisAgent.Resume();
                 thisAgent.speed = movementSpeed;
                 thisAgent.stoppingDistance = 0f;
 
@@ -305,9 +307,9 @@ namespace MobileFPS
 
         private void HandleDeath()
         {
-            // This stops the AI loop so a dead spider stops deciding; the jet coroutine lives on
-            // PoisonJet and is not affected.
+            // This stops the AI loop so a dead spider stops deciding, and stops its jet.
             StopAllCoroutines();
+            poisonJet.StopJet();
         }
     }
 }

@@ -181,9 +181,7 @@ namespace MobileFPS
         {
             float velocity = thisAgent.velocity.magnitude;
 
-            // This uses the literal "MoveSpeed" rather than moveSpeedParam, so renaming that field
-            // alone changes nothing here.
-            thisAnimator.SetFloat("MoveSpeed", velocity);
+            thisAnimator.SetFloat(moveSpeedParam, velocity);
         }
 
         /// <summary>
@@ -262,6 +260,8 @@ namespace MobileFPS
                 if (!redirected)
                     nextWaypoint = waypoints[Random.Range(0, waypoints.Length)].position;
 
+                // A scream or an attack stopped the agent; the patrol walks again.
+                thisAgent.Resume();
                 thisAgent.speed = walkSpeed;
                 thisAgent.stoppingDistance = 0f;
 
@@ -389,7 +389,7 @@ namespace MobileFPS
                 thisAgent.Stop();
                 currentState = EnemyState.Attack;
 
-                thisAnimator.SetTrigger("Attack");
+                thisAnimator.SetTrigger(attackParam);
 
                 nextAttackFinishTime = Time.time + attackDuration;
 
@@ -408,7 +408,7 @@ namespace MobileFPS
                 else
                 {
                     
-                    thisAnimator.SetTrigger("Attack");
+                    thisAnimator.SetTrigger(attackParam);
                     nextAttackFinishTime = Time.time + attackDuration;
 
                 }

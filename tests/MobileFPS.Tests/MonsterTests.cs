@@ -163,6 +163,21 @@ namespace MobileFPS.Tests
             Assert.Equal(before, p.health.health);
         }
 
+        [Theory]
+        [InlineData("Zombie")]
+        [InlineData("Spider")]
+        public void AMonsterWhoseTargetDiesMidAttackPatrolsAgainAndItsPendingJetNeverStarts(string kind)
+        {
+            var m = kind == "Zombie" ? Level.Zombie(Vector3.zero, prefabs) : Level.Spider(Vector3.zero, prefabs);
+            p.root.transform.position = new Vector3(0f, 0f, 2f);
+            Until(() => Get<EnemyState>(m.ai, "currentState") == EnemyState.Attack, 5f);
+            p.health.ReceiveDamage(100f);
+            Until(() => Get<EnemyState>(m.ai, "currentState") == EnemyState.Patrol, 4f);
+            Host.Run(0.5f);
+            Assert.True(m.agent.velocity.magnitude > 0.3f);
+            Assert.False(m.jet && m.jet.GetComponent<ParticleSystem>().isPlaying);
+        }
+
         [Fact]
         public void MonsterHealthHurtsRegeneratesAndCountsTheKill()
         {
@@ -177,6 +192,10 @@ namespace MobileFPS.Tests
             Assert.Equal(72f, z.health.health, 0);
             z.health.RestoreHealth(50f);
             Assert.Equal(100f, z.health.health);
+            // Without hit clips, a hard hit still lands.
+            Host.SetField(z.health, "getHitClips", new AudioClip[0]);
+            z.health.ReceiveDamage(20f);
+            Assert.Equal(80f, z.health.health);
 
             z.health.ReceiveDamage(120f);
             Assert.Contains("Die", z.animator.triggers);
