@@ -102,8 +102,8 @@ namespace MobileFPS
             // Death
             if (_health == 0)
             {
-                // OnDeath fires on every call while health is 0, regeneration included. Only the
-                // message checks the previous health.
+                // EntityEvents fires OnDeath only once until a respawn; the message checks the
+                // previous health.
                 playerEvents.TriggerOnDeath();
 
                 if (displayMessages && prevHealth != 0)
@@ -126,8 +126,8 @@ namespace MobileFPS
         }
 
         /// <summary>
-        /// The damage grows linearly from the threshold, for example landing at 30 gives 30/60*100
-        /// = 50, and 120 gives 200 before the clamp.
+        /// Above the threshold the damage grows linearly with the speed, for example landing at 30
+        /// gives 30/60*100 = 50, and from 60 on it stays at 100.
         /// </summary>
         void HandleOnLand()
         {
@@ -139,7 +139,7 @@ namespace MobileFPS
             // Damage
             if (velocityMag > minDamageSpeed)
             {
-                var velocityAlpha = velocityMag / maxDamageSpeed;
+                var velocityAlpha = Mathf.Clamp01(velocityMag / maxDamageSpeed);
                 var damageAmount = velocityAlpha * maxFallDamage;
 
                 AddjustHealth( - damageAmount, HealthChangeType.FallDamage);

@@ -18,6 +18,11 @@ namespace MobileFPS
         {
             playerEvents.OnHealthChanged += HandleHealthChange;
         }
+
+        private void OnDestroy()
+        {
+            playerEvents.OnHealthChanged -= HandleHealthChange;
+        }
         #endregion
 
         #region Private_Methods
