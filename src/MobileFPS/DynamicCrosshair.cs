@@ -162,8 +162,8 @@ namespace MobileFPS
             leftPart.anchoredPosition = new Vector2(-initialOffset - (currentSizeDelta.x - initialSizeDelta.x) / 2f, 0f);
             rightPart.anchoredPosition = new Vector2(initialOffset + (currentSizeDelta.x - initialSizeDelta.x) / 2f, 0f);
 
-            bottomPart.anchoredPosition = new Vector2(0f, -initialOffset - (currentSizeDelta.x - initialSizeDelta.x) / 2f);
-            topPart.anchoredPosition = new Vector2(0f, initialOffset + (currentSizeDelta.x - initialSizeDelta.x) / 2f);
+            bottomPart.anchoredPosition = new Vector2(0f, -initialOffset - (currentSizeDelta.y - initialSizeDelta.y) / 2f);
+            topPart.anchoredPosition = new Vector2(0f, initialOffset + (currentSizeDelta.y - initialSizeDelta.y) / 2f);
 
             // Dynamically change crosshair color based on the layermask(Useful for multiplayer).
 

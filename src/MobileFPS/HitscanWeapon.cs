@@ -179,7 +179,8 @@ namespace MobileFPS
             if (muzzleFlash)
             {
                 muzzleFlash.enabled = false;
-                muzzleFlashLight.enabled = false;
+                if (muzzleFlashLight)
+                    muzzleFlashLight.enabled = false;
             }
         }
 
@@ -312,7 +313,7 @@ namespace MobileFPS
                 }
 
                 if (hasTracer)
-                    TrySpawnTracer(tracerSpawnPoint.position, ray.direction);
+                    TrySpawnTracer(tracerSpawnPoint ? tracerSpawnPoint.position : ray.origin, ray.direction);
 
                 RaycastHit hitInfo;
                 // Trigger colliders are ignored, so trigger volumes do not stop the shot.
@@ -395,12 +396,14 @@ namespace MobileFPS
             }
 
             muzzleFlash.enabled = true;
-            // muzzleFlashLight is not null-checked, unlike muzzleFlash.
-            muzzleFlashLight.enabled = true;
+            // The light is optional.
+            if (muzzleFlashLight)
+                muzzleFlashLight.enabled = true;
             for (int i = 0; i < flashFrameCount; i++)
                 yield return null;
             muzzleFlash.enabled = false;
-            muzzleFlashLight.enabled = false;
+            if (muzzleFlashLight)
+                muzzleFlashLight.enabled = false;
         }
 
         protected IEnumerator EjectShell()

@@ -129,9 +129,9 @@ namespace MobileFPS
 
                 // spawn cut decal FX and set its parent to the object our raycast has hit. (will move alongside it)
                 if (cutDecalPrefab) {
-                    // The cut decal is turned by a random ±60 degrees about the surface normal so
-                    // that repeated cuts look different.
-                    Quaternion decalRotation = Quaternion.LookRotation (hitInfo.normal) * Quaternion.AngleAxis (Random.Range (-60.0f, 60.0f), hitInfo.normal);
+                    // The cut decal is turned by a random ±60 degrees about the surface normal (its
+                    // local forward) so that repeated cuts look different.
+                    Quaternion decalRotation = Quaternion.LookRotation (hitInfo.normal) * Quaternion.AngleAxis (Random.Range (-60.0f, 60.0f), Vector3.forward);
                     // The offset of 0.01 is larger than the bullet hole's 0.001 and keeps the
                     // decal above the surface.
                     GameObject cutDecal = Instantiate (cutDecalPrefab, hitInfo.point + hitInfo.normal * 0.01f, decalRotation) as GameObject;

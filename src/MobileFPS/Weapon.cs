@@ -93,11 +93,12 @@ namespace MobileFPS
 		public virtual void Show (float delay)
 		{
 			this.weaponAnimator.enabled = true;
+			// Cancels a pending hide coroutine so a delayed Hide cannot turn renderers off after
+			// this Show.
+			this.StopAllCoroutines ();
 			this.StartCoroutine (this.ToggleRenderers (true, delay));
 			this.weaponAnimator.SetTrigger ("Show");
 			this.TriggerOnShow ();
-			// Does not stop running coroutines, so a pending hide from an earlier Hide call with a
-			// delay can still finish after this.
 			this.nextTimeCanAttack = Time.time + this.attackDelayWhenShowing;
 		}
 

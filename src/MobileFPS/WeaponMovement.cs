@@ -44,11 +44,23 @@ namespace MobileFPS
 			
 			walkHash = Animator.StringToHash ("Walk");
 			sprintHash = Animator.StringToHash ("Sprint");
+			// Checked before any reference is used, so a missing one is logged, not thrown.
+			if (!this.movementIO) {
+				Debug.LogError ("WeaponMovement error: Please assign a MovementIO script in the inspector!");
+				this.enabled = false;
+				return;
+			} else if (!this.lookAround) {
+				Debug.LogError ("WeaponMovement error: Please assign a LookAround script in the inspector!");
+				this.enabled = false;
+				return;
+			} else if (!this.weaponModel) {
+				Debug.LogError ("WeaponMovement error: Please assign the weapon model's transform in the inspector!");
+				this.enabled = false;
+				return;
+			}
 			initialRotation = this.weaponModel.localRotation;
 			initialPosition = this.weaponModel.localPosition;
 
-			// Subscribes before the null checks below, so a missing movementIO throws here and
-			// never reaches the error log.
 			this.targetWeapon.OnWasHidden += delegate {
 				shouldUpdate = false;
 			};
@@ -66,17 +78,6 @@ namespace MobileFPS
 			this.movementIO.onJump += delegate {
 				this.thisAnimator.SetTrigger ("Jump");
 			};
-
-			if (!this.movementIO) {
-				Debug.LogError ("WeaponMovement error: Please assign a MovementIO script in the inspector!");
-				this.enabled = false;
-			} else if (!this.lookAround) {
-				Debug.LogError ("WeaponMovement error: Please assign a LookAround script in the inspector!");
-				this.enabled = false;
-			} else if (!this.weaponModel) {
-				Debug.LogError ("WeaponMovement error: Please assign the weapon model's transform in the inspector!");
-				this.enabled = false;
-			}
 		}
 
 		void Update ()
@@ -97,7 +98,7 @@ namespace MobileFPS
 			Quaternion lookAroundRotation = Quaternion.Euler (lookAroundSway.x * look.y, lookAroundSway.y * look.x, 0f);
 			// Eases toward the target by deltaTime times speed each frame, e.g. 0.016 * 6 ≈ 10% of
 			// the gap at 60 fps.
-			Quaternion overallRotation = Quaternion.Lerp (this.weaponModel.localRotation, rollRotation * lookAroundRotation, Time.deltaTime * strafeSwaySpeed);
+			Quaternion overallRotation = Quaternion.Lerp (Quaternion.Inverse (initialRotation) * this.weaponModel.localRotation, rollRotation * lookAroundRotation, Time.deltaTime * strafeSwaySpeed);
 
 			// Applied on top of the model's starting rotation, so a zero input leaves the authored
 			// pose.

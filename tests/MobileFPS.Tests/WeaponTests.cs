@@ -311,6 +311,15 @@ namespace MobileFPS.Tests
             Host.Run(0.5f);
             Assert.Equal("Cut(Clone)", wall.transform.GetChild(0).name);
             Assert.True(wall.GetComponent<Rigidbody>().velocity.z > 5f);
+
+            // A wall facing another way: the cut turns about its normal, lying flat on it.
+            var side = Level.Make("Side", null, new Vector3(1.2f, 0f, 0f));
+            Level.Box(side, new Vector3(0f, 1.5f, 0f), new Vector3(0.2f, 3f, 4f));
+            p.root.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            Host.Run(1f);
+            Fire();
+            Host.Run(0.5f);
+            Assert.True(Vector3.Angle(-Vector3.right, side.transform.GetChild(0).forward) < 1f);
         }
     
         [Fact]
@@ -318,6 +327,10 @@ namespace MobileFPS.Tests
         {
             var pistolModel = p.pistol.transform.Find("Model");
             var shotgunModel = p.shotgun.transform.Find("Model");
+            // The pistol's model has an authored turn, which the sway keeps as its rest.
+            var authored = Quaternion.Euler(0f, 10f, 0f);
+            pistolModel.localRotation = authored;
+            Host.SetField(pistolModel.GetComponent<WeaponMovement>(), "initialRotation", authored);
             w.AddWeapon("Pistol");
             w.AddWeapon("Shotgun");
             Host.Step();
@@ -329,13 +342,14 @@ namespace MobileFPS.Tests
             Host.Run(0.6f);
             Fire();
             Assert.Equal(11, p.pistol.currentAmmoInClip);
+            Assert.Equal(0f, Quaternion.Angle(authored, pistolModel.localRotation), 1);
 
             var animator = pistolModel.GetComponent<Animator>();
             p.movement.movementInput = new Vector3(1f, 0f, 0f);
             Host.Drag(p.look.gameObject, new Vector2(600f, 240f), new Vector2(20f, 0f));
             Host.Run(0.5f);
             Assert.True(animator.GetBool("Walk") && !animator.GetBool("Sprint"));
-            Assert.True(Quaternion.Angle(Quaternion.identity, pistolModel.localRotation) > 1f);
+            Assert.True(Quaternion.Angle(authored, pistolModel.localRotation) > 1f);
             Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, shotgunModel.localRotation));
             p.movement.movementInput = new Vector3(0f, 0f, 1f);
             p.movement.trySprint = true;
@@ -352,6 +366,11 @@ namespace MobileFPS.Tests
             w.SelectWeapon(null);
             Host.Step();
             Assert.False(pistolModel.GetComponent<Renderer>().enabled);
+            // A delayed hide still pending when the weapon is shown again is dropped.
+            p.pistol.Hide(0.5f);
+            p.pistol.Show(0f);
+            Host.Run(1f);
+            Assert.True(pistolModel.GetComponent<Renderer>().enabled);
         }
 
         [Fact]
