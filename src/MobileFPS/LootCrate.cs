@@ -66,11 +66,11 @@ namespace MobileFPS
                 foreach (var part in destroyedParts)
                 {
                     var normal         = thisTransform.up;
-                    var newxTransform  = part.position - thisTransform.position;
+                    var partOffset     = part.position - thisTransform.position;
                     // The sign of the cross product along the crate's forward picks which side the
                     // part is pushed to. A part exactly on the axis gives 0, and Mathf.Sign turns
                     // that into 1.
-                    var side           = Mathf.Sign(Vector3.Dot(Vector3.Cross(normal, newxTransform), thisTransform.forward));
+                    var side           = Mathf.Sign(Vector3.Dot(Vector3.Cross(normal, partOffset), thisTransform.forward));
                     var sideVector     = -thisTransform.right * side;
                     var impulseVector  = sideVector * breakImpulse;
 

@@ -56,22 +56,22 @@ namespace MobileFPS
         {
             if (regenerateHealth)
             {
-                AddjustHealth(healthRegenRate * Time.deltaTime, HealthChangeType.Regeneration);
+                AdjustHealth(healthRegenRate * Time.deltaTime, HealthChangeType.Regeneration);
             }
         }
 
         public void ReceiveDamage(float damage)
         {
             // Abs turns any sign of input into damage, so a negative value cannot heal.
-            AddjustHealth(-Mathf.Abs(damage), HealthChangeType.DirectDamage);
+            AdjustHealth(-Mathf.Abs(damage), HealthChangeType.DirectDamage);
         }
 
         public void RestoreHealth(float amount)
         {
-            AddjustHealth(amount, HealthChangeType.DirectRestore);
+            AdjustHealth(amount, HealthChangeType.DirectRestore);
         }
 
-        private void AddjustHealth(float amount, HealthChangeType changeType)
+        private void AdjustHealth(float amount, HealthChangeType changeType)
         {
             float oldHealth = _health;
 
@@ -112,9 +112,9 @@ namespace MobileFPS
             monsterAnimator.SetTrigger("Die");
             // The player object must carry the Player tag and a DiamondPick component, or this
             // throws on death.
-            DiamondPick db = GameObject.FindWithTag("Player").GetComponent<DiamondPick>();
-            db.currentDia++;
-            db.diamondText.text = db.currentDia.ToString();
+            DiamondPick diamondPick = GameObject.FindWithTag("Player").GetComponent<DiamondPick>();
+            diamondPick.currentDia++;
+            diamondPick.diamondText.text = diamondPick.currentDia.ToString();
         }
     }
 }

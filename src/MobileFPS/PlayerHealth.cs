@@ -65,13 +65,13 @@ namespace MobileFPS
             playerEvents.OnDeath +=  () => AudioSource.PlayClipAtPoint(deathClip, transform.position);
 
             // Reset health on respawn.
-            playerEvents.OnRespawn +=  () => AddjustHealth(100f, HealthChangeType.DirectRestore);
+            playerEvents.OnRespawn +=  () => AdjustHealth(100f, HealthChangeType.DirectRestore);
         }
 
         void Update()
         {
             if (regenerateHealth)
-                AddjustHealth(healthRegenRate * Time.deltaTime, HealthChangeType.Regeneration);
+                AdjustHealth(healthRegenRate * Time.deltaTime, HealthChangeType.Regeneration);
         }
 
         /// <summary>
@@ -79,17 +79,17 @@ namespace MobileFPS
         /// </summary>
         public void ReceiveDamage(float damage)
         {
-            AddjustHealth( - Mathf.Abs(damage), HealthChangeType.DirectDamage);
+            AdjustHealth( - Mathf.Abs(damage), HealthChangeType.DirectDamage);
         }
 
         public void RestoreHealth (float amount)
         {
-            AddjustHealth(amount, HealthChangeType.DirectRestore);
+            AdjustHealth(amount, HealthChangeType.DirectRestore);
         }
 
         // RestoreHealth() or ReceiveDamage() will eventually call this function,
         // which will adjust health, trigger events and msg. events (death.)
-        void AddjustHealth (float amount, HealthChangeType changeType)
+        void AdjustHealth (float amount, HealthChangeType changeType)
         {
             var prevHealth = _health;
             // Health is kept between 0 and 100 no matter what the _health setting says.
@@ -142,7 +142,7 @@ namespace MobileFPS
                 var velocityAlpha = Mathf.Clamp01(velocityMag / maxDamageSpeed);
                 var damageAmount = velocityAlpha * maxFallDamage;
 
-                AddjustHealth( - damageAmount, HealthChangeType.FallDamage);
+                AdjustHealth( - damageAmount, HealthChangeType.FallDamage);
             }
         }
     }

@@ -47,13 +47,10 @@ namespace MobileFPS
             return allColliders.Contains(col);
         }
 
-        /// <summary>
-        /// The argument is the attacker, not this target.
-        /// </summary>
-        public void TriggerOnWasAttacked(Target target)
+        public void TriggerOnWasAttacked(Target attacker)
         {
             if (OnWasAttacked != null)
-                OnWasAttacked(target);
+                OnWasAttacked(attacker);
         }
     }
 }

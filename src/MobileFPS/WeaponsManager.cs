@@ -67,11 +67,11 @@ namespace MobileFPS
 			foreach (var weapon in this.ownedWeapons) {
 				var weaponAmmo = weapon.GetComponent<IAmmoHandler> ();
 				if (weaponAmmo != null && weapon.weaponName == weaponName) {
-					int needed = 0;
-					weaponAmmo.AddAmmo (amount, ref needed);
-					// Returns true only when the handler reports needed > 0, so a weapon that is
+					int addedAmmo = 0;
+					weaponAmmo.AddAmmo (amount, ref addedAmmo);
+					// Returns true only when the handler reports addedAmmo > 0, so a weapon that is
 					// owned but takes no ammo returns false.
-					if (needed > 0)
+					if (addedAmmo > 0)
 						return true;
 				}
 			}
@@ -86,9 +86,9 @@ namespace MobileFPS
 			foreach (var weapon in this.ownedWeapons) {
 				var weaponAmmo = weapon.GetComponent<IAmmoHandler> ();
 				if (weaponAmmo != null && weapon.weaponName == weaponName) {
-					int needed = 0;
-					weaponAmmo.AddAmmo (weaponAmmo.clipSize * numberOfClips, ref needed);
-					if (needed > 0)
+					int addedAmmo = 0;
+					weaponAmmo.AddAmmo (weaponAmmo.clipSize * numberOfClips, ref addedAmmo);
+					if (addedAmmo > 0)
 						return true;
 				}
 			}
