@@ -225,9 +225,6 @@ namespace MobileFPS
         /// </summary>
         public Ray GetRandomRay()
         {
-            Vector2 randomScreenPoint = new Vector2();
-            Ray randomRay = new Ray();
-
             // Store corners of the spread area.
             Vector3[] corners = new Vector3[4];
             spreadArea.GetWorldCorners(corners);
@@ -240,12 +237,10 @@ namespace MobileFPS
             float y = Mathf.Lerp(corners[0].y, corners[1].y, Random.Range(0f, 1f));
 
             // Assign corners to the rectangle's screen points.
-            randomScreenPoint = RectTransformUtility.WorldToScreenPoint(null, new Vector3(x, y, spreadArea.position.z));
+            Vector2 randomScreenPoint = RectTransformUtility.WorldToScreenPoint(null, new Vector3(x, y, spreadArea.position.z));
 
             // Create a ray from a random point within the area.
-            randomRay = targetCamera.ScreenPointToRay(randomScreenPoint);
-
-            return randomRay;
+            return targetCamera.ScreenPointToRay(randomScreenPoint);
         }
         #endregion
 

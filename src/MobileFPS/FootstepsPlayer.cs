@@ -168,10 +168,9 @@ namespace MobileFPS
             }
 
             // Select which foot to play on.
-            AudioSource source = null;
             // The foot opposite the last grounded one sounds. The first step uses the default Foot
             // value.
-            source = lastGroundedFoot == Foot.Left ? rightFootAudio : leftFootAudio;
+            AudioSource source = lastGroundedFoot == Foot.Left ? rightFootAudio : leftFootAudio;
 
             // Flip feets for next step
             lastGroundedFoot = lastGroundedFoot == Foot.Left ? Foot.Right : Foot.Left;

@@ -297,7 +297,7 @@ namespace MobileFPS
 
             for (int i = 0; i < bulletCount; i++)
             {
-                Ray ray = new Ray ();
+                Ray ray;
 
                 if (targetCrosshair)
                 {
@@ -317,7 +317,7 @@ namespace MobileFPS
 
                 RaycastHit hitInfo;
                 // Trigger colliders are ignored, so trigger volumes do not stop the shot.
-                if (Physics.Raycast(ray, out hitInfo, shooting.maxDistance, (int)mask, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(ray, out hitInfo, shooting.maxDistance, mask, QueryTriggerInteraction.Ignore))
                 {
                     IDamageable damageableObj = hitInfo.collider.GetComponent<IDamageable>();
 
@@ -356,14 +356,14 @@ namespace MobileFPS
 
                     // spawn the FX if possible.
                     if (impactFXPrefab) {
-                        GameObject impactFX = Instantiate (impactFXPrefab, hitInfo.point, Quaternion.LookRotation (hitInfo.normal)) as GameObject;
+                        Instantiate (impactFXPrefab, hitInfo.point, Quaternion.LookRotation (hitInfo.normal));
                     }
 
                     // spawn bullet hole FX and set its parent to the object our raycast has hit. (will move alongside it)
                     if (bulletHolePrefab) {
                         // The decal sits 0.001 along the normal to stop z-fighting with the
                         // surface.
-                        GameObject bulletHole = Instantiate (bulletHolePrefab, hitInfo.point + hitInfo.normal * 0.001f, Quaternion.LookRotation (hitInfo.normal)) as GameObject;
+                        GameObject bulletHole = Instantiate (bulletHolePrefab, hitInfo.point + hitInfo.normal * 0.001f, Quaternion.LookRotation (hitInfo.normal));
                         bulletHole.transform.SetParent (hitInfo.transform);
                     }
 
@@ -410,7 +410,7 @@ namespace MobileFPS
         {
             yield return yield_shellSpawnDelay;
 
-            Rigidbody shell = Instantiate(shellPrefab, shellSpawnPoint.position, Random.rotation) as Rigidbody;
+            Rigidbody shell = Instantiate(shellPrefab, shellSpawnPoint.position, Random.rotation);
             shell.velocity = shellSpawnPoint.forward * shellSpeed;
         }
 

@@ -87,7 +87,7 @@ namespace MobileFPS
             RaycastHit hitInfo;
 
             // Like the gun raycast, triggers are ignored.
-            if (Physics.Raycast (ray, out hitInfo, maxAttackDistance, (int) mask, QueryTriggerInteraction.Ignore)) {
+            if (Physics.Raycast (ray, out hitInfo, maxAttackDistance, mask, QueryTriggerInteraction.Ignore)) {
                 IDamageable damageableObj = hitInfo.collider.GetComponent<IDamageable>();
 
                 // impact effects are grabbed here.
@@ -124,7 +124,7 @@ namespace MobileFPS
 
                 // spawn the FX if possible.
                 if (impactFXPrefab) {
-                    GameObject impactFX = Instantiate (impactFXPrefab, hitInfo.point, Quaternion.LookRotation (hitInfo.normal)) as GameObject;
+                    Instantiate (impactFXPrefab, hitInfo.point, Quaternion.LookRotation (hitInfo.normal));
                 }
 
                 // spawn cut decal FX and set its parent to the object our raycast has hit. (will move alongside it)
@@ -134,7 +134,7 @@ namespace MobileFPS
                     Quaternion decalRotation = Quaternion.LookRotation (hitInfo.normal) * Quaternion.AngleAxis (Random.Range (-60.0f, 60.0f), Vector3.forward);
                     // The offset of 0.01 is larger than the bullet hole's 0.001 and keeps the
                     // decal above the surface.
-                    GameObject cutDecal = Instantiate (cutDecalPrefab, hitInfo.point + hitInfo.normal * 0.01f, decalRotation) as GameObject;
+                    GameObject cutDecal = Instantiate (cutDecalPrefab, hitInfo.point + hitInfo.normal * 0.01f, decalRotation);
                     cutDecal.transform.SetParent (hitInfo.transform);
                 }
 
